@@ -1,0 +1,27 @@
+#!/bin/bash
+# Builds, then starts the site and leaves it running: PostgreSQL, the SQL Server stand-in (port from
+# src/Web.config) with the schema loaded, fastcgi-mono-server4 serving src/, and nginx on 127.0.0.1:8080.
+set -e
+cd "$(dirname "$0")"
+./build.sh
+./stop.sh
+run=$PWD/.run
+pg_bin=$(ls -d /usr/lib/postgresql/*/bin | tail -n 1)
+mkdir -p "$run/pg"
+chown postgres "$run/pg"
+if [ ! -f "$run/pg/PG_VERSION" ]; then
+    su postgres -s /bin/sh -c "$pg_bin/initdb -D '$run/pg' -A trust -U postgres" >"$run/initdb.log"
+fi
+su postgres -s /bin/sh -c "$pg_bin/pg_ctl -D '$run/pg' -l '$run/pg/server.log' -w -o '-p 54330 -k /tmp -c listen_addresses=127.0.0.1' start" >/dev/null
+sql_port=$(grep -o 'Data Source=127.0.0.1,[0-9]*' src/Web.config | cut -d, -f2)
+nohup dotnet .run/sqlserver/SqlServer.dll "$sql_port" "Host=127.0.0.1;Port=54330;Username=postgres;Database=postgres" \
+    src/App_Data/Schema.sql >"$run/sqlserver.log" 2>&1 &
+echo $! >"$run/sqlserver.pid"
+nohup fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9090 >"$run/mono.log" 2>&1 &
+echo $! >"$run/mono.pid"
+nginx -p "$PWD/" -c "$PWD/nginx.conf"
+for i in $(seq 60); do
+    curl -sf -o /dev/null http://127.0.0.1:8080/Default.aspx && break
+    sleep 2
+done
+echo "ExcelNote: http://127.0.0.1:8080/Default.aspx"

@@ -1,9 +1,16 @@
 #!/bin/bash
-# Builds, then starts the site and leaves it running: PostgreSQL, the SQL Server stand-in (port from
-# src/Web.config) with the schema loaded, fastcgi-mono-server4 serving src/, and nginx on 127.0.0.1:8080.
+# Installs what a new machine lacks (Debian packages, NuGet restores), builds, then starts the site and
+# leaves it running: PostgreSQL, the SQL Server stand-in (port from src/Web.config) with the schema
+# loaded, fastcgi-mono-server4 serving src/, and nginx on 127.0.0.1:8080.
 set -e
 cd "$(dirname "$0")"
-./build.sh
+packages="mono-devel mono-fastcgi-server4 nginx-light postgresql"
+if ! dpkg -s $packages >/dev/null 2>&1; then
+    apt-get update
+    DEBIAN_FRONTEND=noninteractive apt-get install -y $packages
+fi
+dotnet build src/ExcelNote.csproj -nologo -v q
+dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v q -o .run/sqlserver
 ./stop.sh
 run=$PWD/.run
 pg_bin=$(ls -d /usr/lib/postgresql/*/bin | tail -n 1)

@@ -1,7 +1,7 @@
 // Stand-in for the DevExpress ASP.NET controls, which no registry serves here. It holds only the types
-// and members that src/ and its views use, drawn as plain HTML; dx.js is its client script, one object
-// per control named by the control's ID. Grid callbacks are postbacks; a popup's window callback posts
-// the form and takes the popup's new content from the answer.
+// and members that src/ and its views use, drawn as plain HTML; dx.js is its client script. Grid
+// callbacks are postbacks; a popup's window callback posts the form and takes the popup's new content
+// from the answer.
 using System;
 using System.Drawing;
 using System.IO;
@@ -28,19 +28,16 @@ namespace DevExpress.Web.ASPxClasses
     {
         static readonly string Script = new StreamReader(typeof(Client).Assembly.GetManifestResourceStream("dx.js")).ReadToEnd();
 
-        /// <summary>Declares the control's client object and loads dx.js and __doPostBack once.</summary>
+        /// <summary>Loads dx.js and __doPostBack once.</summary>
         public static void Register(Control control)
         {
-            var scripts = control.Page.ClientScript;
-            scripts.RegisterClientScriptBlock(typeof(Client), "dx", Script, true);
-            scripts.GetPostBackEventReference(control, "");
-            scripts.RegisterStartupScript(typeof(Client), control.ClientID,
-                string.Format("var {0} = new DxControl('{1}', '{2}');", control.ID, control.ClientID, control.UniqueID), true);
+            control.Page.ClientScript.RegisterClientScriptBlock(typeof(Client), "dx", Script, true);
+            control.Page.ClientScript.GetPostBackEventReference(control, "");
         }
 
         /// <summary>Calls a client event handler, given by name or as a function, with (sender, e).</summary>
-        public static string Handler(string handler, string sender, string args = "{htmlEvent: event}") =>
-            string.IsNullOrEmpty(handler) ? "" : string.Format("({0})({1}, {2});", handler, sender, args);
+        public static string Handler(string handler, string args = "{htmlEvent: event}") =>
+            string.IsNullOrEmpty(handler) ? "" : string.Format("({0})(this, {1});", handler, args);
     }
 }
 
@@ -65,14 +62,7 @@ namespace DevExpress.Web.ASPxEditors
         public Display Display { get; set; }
     }
 
-    public class ASPxLabel : Label
-    {
-        protected override void OnPreRender(EventArgs e)
-        {
-            base.OnPreRender(e);
-            Client.Register(this);
-        }
-    }
+    public class ASPxLabel : Label { }
 
     public class ASPxTextBox : TextBox
     {
@@ -84,12 +74,6 @@ namespace DevExpress.Web.ASPxEditors
 
         public override void Focus() => focus = true;
 
-        protected override void OnPreRender(EventArgs e)
-        {
-            base.OnPreRender(e);
-            Client.Register(this);
-        }
-
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {
             base.AddAttributesToRender(writer);
@@ -98,7 +82,7 @@ namespace DevExpress.Web.ASPxEditors
             if (HorizontalAlign != HorizontalAlign.NotSet)
                 writer.AddStyleAttribute("text-align", HorizontalAlign.ToString().ToLowerInvariant());
             if (ClientSideEvents.KeyDown != null)
-                writer.AddAttribute("onkeydown", Client.Handler(ClientSideEvents.KeyDown, ID));
+                writer.AddAttribute("onkeydown", Client.Handler(ClientSideEvents.KeyDown));
         }
     }
 
@@ -136,7 +120,7 @@ namespace DevExpress.Web.ASPxEditors
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
-            OnClientClick = Client.Handler(ClientSideEvents.Click, ID) + (AutoPostBack ? "" : "return false;");
+            OnClientClick = Client.Handler(ClientSideEvents.Click) + (AutoPostBack ? "" : "return false;");
         }
     }
 
@@ -156,8 +140,7 @@ namespace DevExpress.Web.ASPxEditors
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
-            Client.Register(this);
-            Attributes["onchange"] = Client.Handler(ClientSideEvents.SelectedIndexChanged, ID);
+            Attributes["onchange"] = Client.Handler(ClientSideEvents.SelectedIndexChanged);
         }
     }
 
@@ -247,8 +230,8 @@ namespace DevExpress.Web.ASPxMenu
         protected override void RenderContents(HtmlTextWriter writer)
         {
             foreach (var item in Items)
-                writer.Write("<button type=\"button\" style=\"display:block;width:100%\" data-name=\"{0}\" onclick=\"{1}.Hide();{2}\">{3}</button>",
-                    item.Name, ID, Client.Handler(ClientSideEvents.ItemClick, ID, "{item: {name: '" + item.Name + "'}}"), item.Text);
+                writer.Write("<button type=\"button\" style=\"display:block;width:100%\" data-name=\"{0}\" onclick=\"{1}\">{2}</button>",
+                    item.Name, Client.Handler(ClientSideEvents.ItemClick, "{item: {name: '" + item.Name + "'}}"), item.Text);
         }
     }
 }

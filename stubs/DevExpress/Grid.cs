@@ -39,8 +39,6 @@ namespace DevExpress.Web.ASPxGridView
         public string FieldName { get; set; }
         public string Caption { get; set; }
         public UnboundColumnType UnboundType { get; set; }
-        public bool ReadOnly { get; set; }
-        public string DisplayFormatString { get; set; } = "{0}";
     }
 
     public class ASPxGridViewColumnDataEventArgs : EventArgs
@@ -129,11 +127,13 @@ namespace DevExpress.Web.ASPxGridView
             return e.Value;
         }
 
-        string Text(int visibleIndex, GridViewDataTextColumn column) => string.Format(column.DisplayFormatString, Value(visibleIndex, column));
+        string Text(int visibleIndex, GridViewDataTextColumn column) =>
+            Value(visibleIndex, column) is decimal amount ? amount.ToString("0.00", CultureInfo.InvariantCulture) : Value(visibleIndex, column).ToString();
 
+        /// <summary>An editor is read-only until CellEditorInitialize opens it.</summary>
         ASPxTextBox Editor(int visibleIndex, GridViewDataTextColumn column)
         {
-            var editor = new ASPxTextBox { ID = "e" + column.FieldName, ReadOnly = column.ReadOnly, Text = Text(visibleIndex, column) };
+            var editor = new ASPxTextBox { ID = "e" + column.FieldName, ReadOnly = true, Text = Text(visibleIndex, column) };
             CellEditorInitialize?.Invoke(this, new ASPxGridViewEditorEventArgs(column, editor));
             return editor;
         }

@@ -50,7 +50,6 @@ class Tds(TcpClient client)
                     {
                         case 0x12: Prelogin(w); break;
                         case 0x10: LoginAck(w); break;
-                        case 0x06: Done(w, 0xFD, 0x20, 0, 0); break;
                         case 0x01:
                             r.ReadBytes(r.ReadInt32() - 4);
                             Answer(db, w, Encoding.Unicode.GetString(r.ReadBytes(message.Length)), new(), 0xFD);
@@ -150,19 +149,9 @@ class Tds(TcpClient client)
         byte type = r.ReadByte();
         if (type == 0xE7)
         {
-            int max = r.ReadUInt16();
-            r.ReadBytes(5);
-            if (max != 0xFFFF)
-            {
-                int length = r.ReadUInt16();
-                return length == 0xFFFF ? DBNull.Value : Encoding.Unicode.GetString(r.ReadBytes(length));
-            }
-            if (r.ReadUInt64() == ulong.MaxValue)
-                return DBNull.Value;
-            var text = new MemoryStream();
-            for (int chunk; (chunk = r.ReadInt32()) > 0;)
-                text.Write(r.ReadBytes(chunk));
-            return Encoding.Unicode.GetString(text.ToArray());
+            r.ReadBytes(7);
+            int length = r.ReadUInt16();
+            return length == 0xFFFF ? DBNull.Value : Encoding.Unicode.GetString(r.ReadBytes(length));
         }
         r.ReadByte();
         int size = r.ReadByte();

@@ -14,12 +14,14 @@ dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v q -o .run/sqlserver
 ./stop.sh
 run=$PWD/.run
 pg_bin=$(ls -d /usr/lib/postgresql/*/bin | tail -n 1)
-mkdir -p "$run/pg"
-chown postgres "$run/pg"
-if [ ! -f "$run/pg/PG_VERSION" ]; then
-    su postgres -s /bin/sh -c "$pg_bin/initdb -D '$run/pg' -A trust -U postgres" >"$run/initdb.log"
+# The database lives where the postgres user can reach it, one for each checkout.
+pg=/var/tmp/excelnote-pg-$(pwd | cksum | cut -d' ' -f1)
+mkdir -p "$pg"
+chown postgres "$pg"
+if [ ! -f "$pg/PG_VERSION" ]; then
+    su postgres -s /bin/sh -c "$pg_bin/initdb -D '$pg' -A trust -U postgres" >"$run/initdb.log"
 fi
-su postgres -s /bin/sh -c "$pg_bin/pg_ctl -D '$run/pg' -l '$run/pg/server.log' -w -o '-p 54330 -k /tmp -c listen_addresses=127.0.0.1' start" >/dev/null
+su postgres -s /bin/sh -c "$pg_bin/pg_ctl -D '$pg' -l '$pg/server.log' -w -o '-p 54330 -k /tmp -c listen_addresses=127.0.0.1' start" >/dev/null
 sql_port=$(grep -o 'Data Source=127.0.0.1,[0-9]*' src/Web.config | cut -d, -f2)
 nohup dotnet .run/sqlserver/SqlServer.dll "$sql_port" "Host=127.0.0.1;Port=54330;Username=postgres;Database=postgres" \
     src/App_Data/Schema.sql >"$run/sqlserver.log" 2>&1 &

@@ -168,7 +168,7 @@ namespace DevExpress.Web.ASPxPopupControl
 
     public class PopupControlContentControl : Control { }
 
-    [ParseChildren(false), PersistChildren(true)]
+    [ParseChildren(false)]
     public class ASPxPopupControl : WebControl, IPostBackEventHandler
     {
         public ASPxPopupControl() : base(HtmlTextWriterTag.Div) { }

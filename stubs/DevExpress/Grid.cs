@@ -77,7 +77,7 @@ namespace DevExpress.Web.ASPxGridView
         public ASPxTextBox Editor { get; }
     }
 
-    [ParseChildren(true), PersistChildren(false)]
+    [ParseChildren(true)]
     public class ASPxGridView : WebControl, INamingContainer, IPostBackEventHandler
     {
         DataTable table;

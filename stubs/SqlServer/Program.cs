@@ -59,7 +59,6 @@ class Tds(TcpClient client)
                     Send(((MemoryStream)w.BaseStream).ToArray());
                 }
             }
-            catch (EndOfStreamException) { }
             catch (IOException) { }
         }
     }

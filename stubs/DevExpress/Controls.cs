@@ -39,6 +39,24 @@ namespace DevExpress.Web.ASPxClasses
         public static string Handler(string handler, string args = "{htmlEvent: event}") =>
             string.IsNullOrEmpty(handler) ? "" : string.Format("({0})(this, {1});", handler, args);
     }
+
+    /// <summary>A box that stays hidden until the client script shows it.</summary>
+    public abstract class PopupBox : WebControl
+    {
+        protected PopupBox() : base(HtmlTextWriterTag.Div) { }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            Client.Register(this);
+        }
+
+        protected override void AddAttributesToRender(HtmlTextWriter writer)
+        {
+            base.AddAttributesToRender(writer);
+            writer.AddAttribute("style", "display:none;position:absolute;left:30%;top:120px;z-index:9;background:#fff;border:1px solid #888;padding:8px");
+        }
+    }
 }
 
 namespace DevExpress.Web.ASPxEditors
@@ -169,25 +187,12 @@ namespace DevExpress.Web.ASPxPopupControl
     public class PopupControlContentControl : Control { }
 
     [ParseChildren(false)]
-    public class ASPxPopupControl : WebControl, IPostBackEventHandler
+    public class ASPxPopupControl : PopupBox, IPostBackEventHandler
     {
-        public ASPxPopupControl() : base(HtmlTextWriterTag.Div) { }
         public string HeaderText { get; set; }
         public event EventHandler<PopupWindowCallbackArgs> WindowCallback;
 
         public void RaisePostBackEvent(string eventArgument) => WindowCallback?.Invoke(this, new PopupWindowCallbackArgs(eventArgument));
-
-        protected override void OnPreRender(EventArgs e)
-        {
-            base.OnPreRender(e);
-            Client.Register(this);
-        }
-
-        protected override void AddAttributesToRender(HtmlTextWriter writer)
-        {
-            base.AddAttributesToRender(writer);
-            writer.AddAttribute("style", "display:none;position:absolute;left:30%;top:120px;z-index:9;background:#fff;border:1px solid #888;padding:8px");
-        }
 
         protected override void RenderContents(HtmlTextWriter writer)
         {
@@ -207,25 +212,11 @@ namespace DevExpress.Web.ASPxMenu
     }
 
     [ParseChildren(true)]
-    public class ASPxPopupMenu : WebControl
+    public class ASPxPopupMenu : PopupBox
     {
-        public ASPxPopupMenu() : base(HtmlTextWriterTag.Div) { }
-
         [PersistenceMode(PersistenceMode.InnerProperty)]
         public System.Collections.Generic.List<MenuItem> Items { get; } = new System.Collections.Generic.List<MenuItem>();
         public ClientSideEvents ClientSideEvents { get; } = new ClientSideEvents();
-
-        protected override void OnPreRender(EventArgs e)
-        {
-            base.OnPreRender(e);
-            Client.Register(this);
-        }
-
-        protected override void AddAttributesToRender(HtmlTextWriter writer)
-        {
-            base.AddAttributesToRender(writer);
-            writer.AddAttribute("style", "display:none;position:absolute;z-index:10;background:#fff;border:1px solid #888");
-        }
 
         protected override void RenderContents(HtmlTextWriter writer)
         {

@@ -127,13 +127,12 @@ namespace DevExpress.Web.ASPxGridView
             return e.Value;
         }
 
-        string Text(int visibleIndex, GridViewDataTextColumn column) =>
-            Value(visibleIndex, column) is decimal amount ? amount.ToString("0.00", CultureInfo.InvariantCulture) : Value(visibleIndex, column).ToString();
+        static string Text(object value) => value is decimal amount ? amount.ToString("0.00", CultureInfo.InvariantCulture) : value.ToString();
 
         /// <summary>An editor is read-only until CellEditorInitialize opens it.</summary>
         ASPxTextBox Editor(int visibleIndex, GridViewDataTextColumn column)
         {
-            var editor = new ASPxTextBox { ID = "e" + column.FieldName, ReadOnly = true, Text = Text(visibleIndex, column) };
+            var editor = new ASPxTextBox { ID = "e" + column.FieldName, Columns = 8, ReadOnly = true, Text = Text(Value(visibleIndex, column)) };
             CellEditorInitialize?.Invoke(this, new ASPxGridViewEditorEventArgs(column, editor));
             return editor;
         }
@@ -199,9 +198,10 @@ namespace DevExpress.Web.ASPxGridView
                         cell.Controls.Add(Editor(i, column));
                         continue;
                     }
-                    cell.Text = HttpUtility.HtmlEncode(Text(i, column));
+                    var value = Value(i, column);
+                    cell.Text = HttpUtility.HtmlEncode(Text(value));
                     if (i != EditingIndex)
-                        HtmlDataCellPrepared?.Invoke(this, new ASPxGridViewTableDataCellEventArgs(i, column, Value(i, column), Rows.Rows[i], cell));
+                        HtmlDataCellPrepared?.Invoke(this, new ASPxGridViewTableDataCellEventArgs(i, column, value, Rows.Rows[i], cell));
                 }
             }
         }
@@ -211,7 +211,7 @@ namespace DevExpress.Web.ASPxGridView
         {
             var lines = new List<string[]> { Columns.Select(c => c.Caption ?? c.FieldName).ToArray() };
             for (int i = 0; i < Rows.Rows.Count; i++)
-                lines.Add(Columns.Select(c => Text(i, c)).ToArray());
+                lines.Add(Columns.Select(c => Text(Value(i, c))).ToArray());
             return lines;
         }
     }

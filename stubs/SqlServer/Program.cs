@@ -59,7 +59,12 @@ class Tds(TcpClient client)
                     Send(((MemoryStream)w.BaseStream).ToArray());
                 }
             }
-            catch (IOException) { }
+            catch (Exception e)
+            {
+                // The client closed the connection, or this one closes it on what it can't answer.
+                if (e is not EndOfStreamException)
+                    Console.Error.WriteLine(e.Message);
+            }
         }
     }
 

@@ -146,7 +146,7 @@ namespace DevExpress.Web.ASPxGridView
                     CustomCallback?.Invoke(this, new ASPxGridViewCustomCallbackEventArgs(argument));
                     break;
                 case 'E':
-                    table = Rows;
+                    _ = Rows; // binds first, since DataBinding leaves edit mode
                     EditingIndex = int.Parse(argument);
                     break;
                 case 'U':

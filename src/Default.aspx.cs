@@ -60,8 +60,6 @@ namespace ExcelNote
             if (cbYears.SelectedItem != null)
                 year = Convert.ToInt32(cbYears.SelectedItem.Value);
             gvImports.DataSource = DataService.GetAllByDetail(year);
-            // Rebinding leaves any open row editor, so edits are discarded after each reload.
-            gvImports.CancelEdit();
         }
 
         protected void gvImports_HtmlDataCellPrepared(object sender, ASPxGridViewTableDataCellEventArgs e)
@@ -194,9 +192,9 @@ namespace ExcelNote
             foreach (var item in e.NewValues)
             {
                 DictionaryEntry entry = (DictionaryEntry)item;
-                // A zero entered in the editor counts as "no amount", so the month row is deleted
+                // A zero or an empty editor counts as "no amount", so the month row is deleted
                 // rather than storing 0.
-                newValues.Add(Convert.ToByte(entry.Key), (decimal)entry.Value == 0 ? null : (decimal?)entry.Value);
+                newValues.Add(Convert.ToByte(entry.Key), entry.Value == null || (decimal)entry.Value == 0 ? null : (decimal?)entry.Value);
             }
             foreach (var item in e.OldValues)
             {
@@ -229,8 +227,9 @@ namespace ExcelNote
                 }
             }
             // Cancel stops the grid from running its own update once the database writes are done.
-            // The grid then leaves edit mode.
+            // CancelEdit then leaves edit mode.
             e.Cancel = true;
+            gvImports.CancelEdit();
         }
 
 

@@ -146,7 +146,6 @@ namespace DevExpress.Web.ASPxGridView
                     CustomCallback?.Invoke(this, new ASPxGridViewCustomCallbackEventArgs(argument));
                     break;
                 case 'E':
-                    _ = Rows; // binds first, since DataBinding leaves edit mode
                     EditingIndex = int.Parse(argument);
                     break;
                 case 'U':
@@ -157,14 +156,12 @@ namespace DevExpress.Web.ASPxGridView
                     {
                         if (Editor(index, column).ReadOnly)
                             continue;
-                        // The mask keeps the digits and the decimal symbol; an empty editor is 0.
+                        // The mask keeps the digits and the decimal symbol; an empty editor has no value.
                         var text = Regex.Replace(Page.Request.Form[UniqueID + IdSeparator + "e" + column.FieldName] ?? "", @"[^\d.]", "");
-                        e.NewValues[column.FieldName] = decimal.Parse("0" + text, CultureInfo.InvariantCulture);
+                        e.NewValues[column.FieldName] = text == "" ? null : (object)decimal.Parse("0" + text, CultureInfo.InvariantCulture);
                         e.OldValues[column.FieldName] = GetRowValues(index, column.FieldName);
                     }
                     RowUpdating?.Invoke(this, e);
-                    if (e.Cancel)
-                        CancelEdit();
                     table = null;
                     break;
                 case 'X':

@@ -51,19 +51,19 @@ public class JobTests
     }
 
     [Fact]
-    public async Task J4_EditRow_ZeroRemovesWithNote_NewInserts_ChangedUpdates_OthersStay_EscCancels()
+    public async Task J4_EditRow_ZeroRemovesWithNote_EmptyRemoves_NewInserts_ChangedUpdates_OthersStay_EscCancels()
     {
         var (site, row, _) = await Card((1, "10"), (2, "20"), (3, "30"));
         await site.Callback($"AddNote|{row}|1", ("txtNote", "note"));
         await site.Edit(row, (1, "0"), (2, "$ 2,500.50"), (4, "5"));
         Assert.DoesNotContain("gvImports$e", site.Html);
         Assert.Equal(["", "2500.50", "30.00", "5.00"], site.Cells(row)[1..5]);
-        await site.Edit(row, (1, "7"));
+        await site.Edit(row, (1, "7"), (2, ""));
         Assert.False(HasNote(site, row, 1));
         await site.Post("gvImports", "E" + row);
         await site.Post("gvImports", "X", ("gvImports$e1", "99"));
         Assert.DoesNotContain("gvImports$e", site.Html);
-        Assert.Equal("7.00", site.Cell(row, 1).Text);
+        Assert.Equal(["7.00", "", "30.00"], site.Cells(row)[1..4]);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Web;
 using System.Web.UI.WebControls;
 using DevExpress.Data;
 using DevExpress.Web.ASPxGridView;
@@ -80,8 +81,8 @@ namespace ExcelNote
                     e.Cell.Style.Add("background-image", ResolveUrl("~//images//yellow-triangle.png"));
                     e.Cell.Style.Add("background-repeat", "no-repeat");
                     // The note is HTML-encoded, and newlines become <br /> so the popup keeps line
-                    // breaks.
-                    string noteText = Server.HtmlEncode(note.ToString()).Replace("\n", "<br />");
+                    // breaks; then it is escaped for the script string.
+                    string noteText = HttpUtility.JavaScriptStringEncode(Server.HtmlEncode(note.ToString()).Replace("\n", "<br />"));
                     e.Cell.Attributes.Add("onmouseover", string.Format("ShowPopup('{0}','{1}')", noteText, e.Cell.ClientID));
                     e.Cell.Attributes.Add("onmouseout", "ClosePopup()");
                     e.Cell.Attributes.Add("oncontextmenu", string.Format("OnCellContextMenu(event, {0}, '{1}', true, true)", e.VisibleIndex, e.DataColumn.FieldName));

@@ -108,9 +108,6 @@ namespace DevExpress.Web.ASPxEditors
     {
         public ASPxMemo() => TextMode = TextBoxMode.MultiLine;
 
-        /// <summary>Browsers post line breaks as CR LF; the memo keeps them as LF.</summary>
-        public override string Text { get => base.Text.Replace("\r\n", "\n"); set => base.Text = value; }
-
         /// <summary>Written whole, since an indenting writer would add white space to the value.</summary>
         protected override void Render(HtmlTextWriter writer) =>
             writer.Write("<textarea name=\"{0}\" id=\"{1}\" rows=\"{2}\" cols=\"{3}\"{4}>\n{5}</textarea>",

@@ -73,10 +73,10 @@ public class JobTests
         await site.Callback($"AddNote|{row}|2", ("txtNote", "no amount"));
         await site.Callback($"AddNote|{row}|1", ("txtNote", ""));
         Assert.False(HasNote(site, row, 2) || HasNote(site, row, 1));
-        await site.Callback($"AddNote|{row}|1", ("txtNote", "a <b>\r\nc"));
+        await site.Callback($"AddNote|{row}|1", ("txtNote", "a\\ <b>\r\nc"));
         var cell = site.Cell(row, 1).Attributes;
         Assert.Contains("url(/images/yellow-triangle.png)", cell);
-        Assert.Contains($"ShowPopup('a &lt;b&gt;<br />c','gvImports_c{row}_1')", cell);
+        Assert.Contains($@"ShowPopup('a\\ &lt;b&gt;\r\u003cbr /\u003ec','gvImports_c{row}_1')", cell);
     }
 
     [Fact]

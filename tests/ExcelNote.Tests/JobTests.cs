@@ -157,7 +157,7 @@ public class JobTests
             var text = extension switch
             {
                 "xls" => new ExcelExtractor(new HSSFWorkbook(new MemoryStream(data))).Text,
-                "pdf" => string.Join(" ", PdfDocument.Open(data).GetPage(1).GetWords()),
+                "pdf" => string.Join(" ", PdfDocument.Open(data).GetPages().SelectMany(page => page.GetWords())),
                 _ => System.Text.Encoding.UTF8.GetString(data).Replace("\"", "").Replace(",", " "),
             };
             Assert.Matches("Name\\s+Jan\\s+Feb\\s+Mar\\s+Apr\\s+May\\s+Jun\\s+Jul\\s+Aug\\s+Sep\\s+Oct\\s+Nov\\s+Dec\\s+Total", text);

@@ -91,7 +91,7 @@ namespace ExcelNote
             string sql = "UPDATE tbl_Imports SET [Note] = @note WHERE CreditCardId = @creditCardId AND [MONTH] = @month AND [YEAR] = @year";
             using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
             {
-                using (SqlCommand cmd = new SqlCommand(sql.ToString(), connection))
+                using (SqlCommand cmd = new SqlCommand(sql, connection))
                 {
                     cmd.Parameters.Add("@note", SqlDbType.NVarChar, 500).Value = note;
                     cmd.Parameters.Add("@creditCardId", SqlDbType.Int).Value = creditCardId;
@@ -112,7 +112,7 @@ namespace ExcelNote
             string sql = "UPDATE tbl_Imports SET [Note] = null WHERE CreditCardId = @creditCardId AND [MONTH] = @month AND [YEAR] = @year";
             using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
             {
-                using (SqlCommand cmd = new SqlCommand(sql.ToString(), connection))
+                using (SqlCommand cmd = new SqlCommand(sql, connection))
                 {
                     cmd.Parameters.Add("@creditCardId", SqlDbType.Int).Value = creditCardId;
                     cmd.Parameters.Add("@year", SqlDbType.SmallInt).Value = year;
@@ -136,7 +136,7 @@ namespace ExcelNote
             string sql = "UPDATE tbl_Imports SET [Note] = @note WHERE CreditCardId = @creditCardId AND [MONTH] = @month AND [YEAR] = @year";
             using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
             {
-                using (SqlCommand cmd = new SqlCommand(sql.ToString(), connection))
+                using (SqlCommand cmd = new SqlCommand(sql, connection))
                 {
                     cmd.Parameters.Add("@creditCardId", SqlDbType.Int).Value = creditCardId;
                     cmd.Parameters.Add("@year", SqlDbType.SmallInt).Value = year;
@@ -157,11 +157,11 @@ namespace ExcelNote
             string sql = "SELECT [Note] FROM tbl_Imports WHERE CreditCardId = @creditCardId AND [MONTH] = @month AND [YEAR] = @year";
             using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
             {
-                using (SqlCommand cmd = new SqlCommand(sql.ToString(), connection))
+                using (SqlCommand cmd = new SqlCommand(sql, connection))
                 {
                     cmd.Parameters.Add("@creditCardId", SqlDbType.Int).Value = creditCardId;
                     cmd.Parameters.Add("@year", SqlDbType.SmallInt).Value = year;
-                    cmd.Parameters.Add("@month", SqlDbType.SmallInt, 500).Value = month;
+                    cmd.Parameters.Add("@month", SqlDbType.SmallInt).Value = month;
                     connection.Open();
                     return cmd.ExecuteScalar() as string;
                 }
@@ -176,7 +176,7 @@ namespace ExcelNote
             string sql = "INSERT INTO tbl_CreditCards ([Name]) VALUES (@Name)";
             using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
             {
-                using (SqlCommand cmd = new SqlCommand(sql.ToString(), connection))
+                using (SqlCommand cmd = new SqlCommand(sql, connection))
                 {
                     cmd.Parameters.Add("@Name", SqlDbType.NVarChar).Value = creditCardName;
 
@@ -191,7 +191,7 @@ namespace ExcelNote
             string sql = "UPDATE tbl_CreditCards SET [Name] = @Name WHERE Id = @creditCardId";
             using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
             {
-                using (SqlCommand cmd = new SqlCommand(sql.ToString(), connection))
+                using (SqlCommand cmd = new SqlCommand(sql, connection))
                 {
                     cmd.Parameters.Add("@creditCardId", SqlDbType.Int).Value = creditCardId;
                     cmd.Parameters.Add("@Name", SqlDbType.NVarChar).Value = creditCardName;
@@ -206,7 +206,7 @@ namespace ExcelNote
             string sql = "SELECT [Name] FROM tbl_CreditCards WHERE Id = @creditCardId";
             using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
             {
-                using (SqlCommand cmd = new SqlCommand(sql.ToString(), connection))
+                using (SqlCommand cmd = new SqlCommand(sql, connection))
                 {
                     cmd.Parameters.Add("@creditCardId", SqlDbType.Int).Value = creditCardId;
                     connection.Open();
@@ -226,7 +226,7 @@ namespace ExcelNote
             string sql = "UPDATE tbl_CreditCards SET [Active] = 0 WHERE Id = @creditCardId";
             using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
             {
-                using (SqlCommand cmd = new SqlCommand(sql.ToString(), connection))
+                using (SqlCommand cmd = new SqlCommand(sql, connection))
                 {
                     cmd.Parameters.Add("@creditCardId", SqlDbType.Int).Value = creditCardId;
                     connection.Open();
@@ -243,7 +243,7 @@ namespace ExcelNote
             string sql = "DELETE FROM tbl_Imports WHERE CreditCardId = @creditCardId AND [Year] = @year AND [Month] = @month";
             using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
             {
-                using (SqlCommand cmd = new SqlCommand(sql.ToString(), connection))
+                using (SqlCommand cmd = new SqlCommand(sql, connection))
                 {
                     cmd.Parameters.Add("@creditCardId", SqlDbType.Int).Value = creditCardId;
                     cmd.Parameters.Add("@year", SqlDbType.Int).Value = year;
@@ -264,7 +264,7 @@ namespace ExcelNote
                 VALUES (@creditCardId, @year, @month, @import)";
             using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
             {
-                using (SqlCommand cmd = new SqlCommand(sql.ToString(), connection))
+                using (SqlCommand cmd = new SqlCommand(sql, connection))
                 {
                     cmd.Parameters.Add("@creditCardId", SqlDbType.Int).Value = creditCardId;
                     cmd.Parameters.Add("@year", SqlDbType.Int).Value = year;
@@ -285,7 +285,7 @@ namespace ExcelNote
                 WHERE CreditCardId = @creditCardId AND [Year] = @year AND [Month] = @month";
             using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
             {
-                using (SqlCommand cmd = new SqlCommand(sql.ToString(), connection))
+                using (SqlCommand cmd = new SqlCommand(sql, connection))
                 {
                     cmd.Parameters.Add("@creditCardId", SqlDbType.Int).Value = creditCardId;
                     cmd.Parameters.Add("@year", SqlDbType.Int).Value = year;

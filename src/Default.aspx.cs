@@ -113,13 +113,13 @@ namespace ExcelNote
                 return;
 
             var year = (int)cbYears.SelectedItem.Value;
-            var parametrs = e.Parameters.Split('|');
-            var action = parametrs[0];
+            var parameters = e.Parameters.Split('|');
+            var action = parameters[0];
             var visibleIndex = 0;
             var creditCardId = 0;
-            if (parametrs.Length > 1)
+            if (parameters.Length > 1)
             {
-                visibleIndex = int.Parse(parametrs[1]);
+                visibleIndex = int.Parse(parameters[1]);
                 // ChangeYear carries a year in the index position, so it must not be used to look
                 // up a row.
                 if(action != "ChangeYear")
@@ -127,8 +127,8 @@ namespace ExcelNote
             }
             // Actions without a month, such as card edits, leave month at 0.
             var month = (byte)0;
-            if (parametrs.Length > 2)
-                month = byte.Parse(parametrs[2]);
+            if (parameters.Length > 2)
+                month = byte.Parse(parameters[2]);
 
             switch (action)
             {
@@ -144,7 +144,7 @@ namespace ExcelNote
                 case "ChangeYear":
                     // Sets the source for the requested year. The DataBind below raises
                     // DataBinding, which reloads data for the year selected in the combo box.
-                    gvImports.DataSource = DataService.GetAllByDetail(Convert.ToInt32(parametrs[1]));
+                    gvImports.DataSource = DataService.GetAllByDetail(Convert.ToInt32(parameters[1]));
                     break;
                 case "AddCreditCard":
                     DataService.AddNewCreditCard(txtAddCreditCard.Text);

@@ -78,7 +78,7 @@ namespace ExcelNote
                 var note = e.GetValue(string.Format("N{0}", e.DataColumn.FieldName));
                 if (note != DBNull.Value && note != null)
                 {
-                    e.Cell.Style.Add("background-image", ResolveUrl("~//images//yellow-triangle.png"));
+                    e.Cell.Style.Add("background-image", ResolveUrl("~/images/yellow-triangle.png"));
                     e.Cell.Style.Add("background-repeat", "no-repeat");
                     // The note is HTML-encoded, and newlines become <br /> so the popup keeps line
                     // breaks; then it is escaped for the script string.
@@ -216,15 +216,15 @@ namespace ExcelNote
                 {
                     if (newValues[i] == null)
                     {
-                        DataService.RemoveImport(creditCardId, year, (byte)i);
+                        DataService.RemoveImport(creditCardId, year, i);
                         continue;
                     }
                     if (oldValues[i] == null)
                     {
-                        DataService.AddImport(creditCardId, year, (byte)i, (decimal)newValues[i]);
+                        DataService.AddImport(creditCardId, year, i, (decimal)newValues[i]);
                         continue;
                     }
-                    DataService.UpdateImport(creditCardId, year, (byte)i, (decimal)newValues[i]);
+                    DataService.UpdateImport(creditCardId, year, i, (decimal)newValues[i]);
                 }
             }
             // Cancel stops the grid from running its own update once the database writes are done.
@@ -266,8 +266,7 @@ namespace ExcelNote
         /// </summary>
         protected void popupAddNote_WindowCallback(object source, PopupWindowCallbackArgs e)
         {
-            string callbackValue = e.Parameter;
-            string[] indexes = callbackValue.Split('|');
+            string[] indexes = e.Parameter.Split('|');
 
             int visibleIndex = int.Parse(indexes[0]);
             int creditCardId = (int)gvImports.GetRowValues(visibleIndex, "Id");
@@ -283,8 +282,7 @@ namespace ExcelNote
         /// </summary>
         protected void popupAddCreditCard_WindowCallback(object source, PopupWindowCallbackArgs e)
         {
-            string callbackValue = e.Parameter;
-            string[] indexes = callbackValue.Split('|');
+            string[] indexes = e.Parameter.Split('|');
             int visibleIndex = int.Parse(indexes[0]);
             int creditCardId = (int)gvImports.GetRowValues(visibleIndex, "Id");
             txtAddCreditCard.Text = DataService.GetCreditCard(creditCardId);
